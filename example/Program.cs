@@ -103,7 +103,8 @@ static class Program
         player.SendMessage("Start");
         var whip = player.transform.Find("Weapons").Find("34 Lava Whip");
         var part = whip.Find("Part 2").GetComponent<Rigidbody>();
-        Console.WriteLine($"\nWhip after Start: part constraints {part.constraints}");
+        Console.WriteLine($"\nWhip after Start: part constraints {part.constraints}, weapon's scripts " +
+            string.Join(", ", whip.GetComponentsInChildren<MonoBehaviour>().Select(b => b.GetType().Name)));
         part.position += new Vector3(0.3f, 0f, 0f);
         part.velocity = new Vector3(0.5f, 1f, 0f);
         part.angularVelocity = new Vector3(1f, 2f, 3f);

@@ -116,7 +116,8 @@ namespace UnityEngine
         /// <summary>Calls the method on this object's MonoBehaviours, as the engine calls Start.</summary>
         public void SendMessage(string methodName)
         {
-            foreach (var b in GetComponents<MonoBehaviour>()) b.Call(methodName);
+            foreach (var c in components.ToArray())
+                if (c is MonoBehaviour b) b.Call(methodName);
         }
 
         /// <summary>Calls the method on the MonoBehaviours of this object and all below it.</summary>
@@ -124,8 +125,6 @@ namespace UnityEngine
         {
             foreach (var b in GetComponentsInChildren<MonoBehaviour>()) b.Call(methodName);
         }
-
-        List<T> GetComponents<T>() => components.FindAll(c => c is T).ConvertAll(c => (T)(object)c);
 
         internal GameObject Copy()
         {
