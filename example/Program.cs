@@ -34,7 +34,8 @@ static class Program
             if (row.GetComponent<WeaponCategoryTAG>() != null)
                 Console.WriteLine($"  {row.name,-8} y {((RectTransform)row).anchoredPosition.y}");
         Console.WriteLine("Special row:");
-        foreach (var toggle in page.transform.Find("Rows").Find("Special").Find("Grid").GetComponentsInChildren<Toggle>())
+        var specials = page.transform.Find("Rows").Find("Special").Find("Grid");
+        foreach (var toggle in specials.GetComponentsInChildren<Toggle>())
         {
             var rt = (RectTransform)toggle.transform;
             var label = toggle.GetComponentInChildren<TMPro.TextMeshProUGUI>();
@@ -45,7 +46,7 @@ static class Program
             Console.WriteLine($"  slot {slot,2}: id {page.m_WeaponObjects[slot].GetComponent<WeaponPickUp>().id,2}, {Describe(page.m_WeaponObjects[slot])}");
 
         foreach (var name in new[] { "Bow", "God Minigun", "Lava Whip" })
-            page.transform.Find("Rows").Find("Special").Find("Grid").Find(name).GetComponent<Toggle>().isOn = true;
+            specials.Find(name).GetComponent<Toggle>().isOn = true;
         page.InitWeaponList();
         page.GenerateWeaponRarityArray();
         Console.WriteLine("Draws offline: " + string.Join(" ", Enumerable.Range(0, 20).Select(_ => page.GetRandomWeaponIndex())));

@@ -101,16 +101,16 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var found = new List<T>();
-            Collect(found, includeInactive);
+            if (includeInactive || activeInHierarchy) Collect(found, includeInactive);
             return found.ToArray();
         }
 
         void Collect<T>(List<T> found, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return;
             foreach (var c in components)
                 if (c is T t) found.Add(t);
-            foreach (Transform child in transform) child.gameObject.Collect(found, includeInactive);
+            foreach (Transform child in transform)
+                if (includeInactive || child.gameObject.activeSelf) child.gameObject.Collect(found, includeInactive);
         }
 
         /// <summary>Calls the method on this object's MonoBehaviours, as the engine calls Start.</summary>
