@@ -95,7 +95,7 @@ namespace ExpandedWeapons
                 // setup carries over.
                 if (have == null || have.id != sp.Index)
                 {
-                    if (donor != null)
+                    if (have != null || donor != null)
                     {
                         held.weaponDrop = MakePickup(
                             have != null ? have.gameObject : donor, sp.Index, held);

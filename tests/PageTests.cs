@@ -147,6 +147,12 @@ namespace ExpandedWeapons.Tests
             Assert.Same(own, page.m_WeaponObjects[11]);
             Assert.NotSame(other, page.m_WeaponObjects[9]);
             Assert.Equal(9, page.m_WeaponObjects[9].GetComponent<WeaponPickUp>().id);
+
+            // with no pickup in the table to clone, the weapon's own drop is cloned
+            fan.weaponDrop = Scene.Pickup(null, 5);
+            page.m_WeaponObjects = new GameObject[64];
+            page.InitWeaponList();
+            Assert.Equal(9, fan.weaponDrop.GetComponent<WeaponPickUp>().id);
         }
 
         [Fact]
