@@ -41,11 +41,11 @@ namespace ExpandedWeapons
             var sourceTransform = source.transform;
             var rowParent = sourceTransform.parent;
             var row = Object.Instantiate(source.gameObject, rowParent, false);
-            row.name = "Special";
+            row.name = Specials.Category;
             row.transform.SetSiblingIndex(sourceTransform.GetSiblingIndex() + 1);
 
             var category = row.transform.Find("Toggle").GetComponent<Toggle>();
-            category.GetComponentInChildren<TextMeshProUGUI>().text = "Special".ToUpperInvariant();
+            category.GetComponentInChildren<TextMeshProUGUI>().text = Specials.Category.ToUpperInvariant();
 
             // The existing rows are squeezed closer together, and the Special
             // row placed one step after the last of them.

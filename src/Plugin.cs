@@ -5,7 +5,7 @@ using HarmonyLib;
 namespace ExpandedWeapons
 {
     [BepInPlugin(Guid, Name, Version)]
-    [BepInDependency("stickfight.weaponframework", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(FrameworkGuid, BepInDependency.DependencyFlags.SoftDependency)]
     public class Plugin : BaseUnityPlugin
     {
         public const string Guid = "stickfight.betterexpandedweaponspawns";
