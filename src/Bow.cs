@@ -9,9 +9,9 @@ namespace ExpandedWeapons
     [HarmonyPatch]
     internal static class Bow
     {
-        const float DrawTime = 0.6f;      // seconds from nocked to drawn
+        internal const float DrawTime = 0.6f;      // seconds from nocked to drawn
         const float MinDraw = 0.15f;      // 15%
-        const float Overdraw = 1.4f;
+        internal const float Overdraw = 1.4f;
 
         /// <summary>
         /// Charged weapons get this handling only outside network matches; online they fall through

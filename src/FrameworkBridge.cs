@@ -22,11 +22,9 @@ namespace ExpandedWeapons
 
             var bow = Add(list, VanillaWeapon.Crossbow, "BOW", "rifles",  8,
                           "Hold attack to draw, let go to shoot.");
-            // ChargeTime and ChargePower repeat Bow.DrawTime and Bow.Overdraw, so change them
-            // together.
             bow.Ammo = 5;
-            bow.ChargeTime = 0.6f;
-            bow.ChargePower = 1.4f;
+            bow.ChargeTime = Bow.DrawTime;
+            bow.ChargePower = Bow.Overdraw;
 
             Add(list, VanillaWeapon.Lightsaber,  "LIGHTSABER",    "melee",    5,
                 "A glowing blade. Fast swings, huge damage.");
