@@ -60,7 +60,7 @@ namespace ExpandedWeapons
         }
 
         static WeaponDefinition Add(List<WeaponDefinition> list, VanillaWeapon w,
-                                    string name, string category, int tickets,
+                                    string name, string category, int rarity,
                                     string description)
         {
             // The id is the name without spaces, lowercased: "TINY MINIGUN" becomes
@@ -68,8 +68,7 @@ namespace ExpandedWeapons
             var d = WeaponDefinition.FromExisting(
                 "bews." + name.Replace(" ", "").ToLowerInvariant(), name, w);
             d.Category = category;
-            // The tickets value is used as Rarity.
-            d.Rarity = tickets;
+            d.Rarity = rarity;
             d.Description = description;
             // Off until chosen.
             d.OnByDefault = false;
