@@ -94,9 +94,9 @@ namespace ExpandedWeapons
 
             // The constraints of the weapon's own drop, if it has one.
             var rb = pickup.GetComponent<Rigidbody>();
-            var fromFile = held.weaponDrop != null ? held.weaponDrop.GetComponent<Rigidbody>() : null;
+            var dropBody = held.weaponDrop != null ? held.weaponDrop.GetComponent<Rigidbody>() : null;
             if (rb != null)
-                rb.constraints = fromFile != null ? fromFile.constraints : RigidbodyConstraints.FreezePositionX;
+                rb.constraints = dropBody != null ? dropBody.constraints : RigidbodyConstraints.FreezePositionX;
         }
 
         // How many joints lead from each jointed part of the weapon, following
