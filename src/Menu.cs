@@ -142,16 +142,15 @@ namespace ExpandedWeapons
                 if (background != null)
                     background.anchoredPosition = new Vector2(-total / 2f + Box / 2f, background.anchoredPosition.y);
 
-                var tmp = texts[i];
                 // The font scales by the same factor as the measured width, so the text fits the
                 // width given.
-                tmp.fontSize *= squeeze;
-                var t = tmp.rectTransform;
+                texts[i].fontSize *= squeeze;
+                var t = texts[i].rectTransform;
                 // a little wider than the squeezed text, so it is not cut off if
                 // a glyph comes out marginally wider than estimated from here
-                float glyph = text + 10f;
-                t.sizeDelta = new Vector2(glyph, t.sizeDelta.y);
-                t.anchoredPosition = new Vector2(-total / 2f + Box + BoxToText + glyph / 2f, t.anchoredPosition.y);
+                float textBox = text + 10f;
+                t.sizeDelta = new Vector2(textBox, t.sizeDelta.y);
+                t.anchoredPosition = new Vector2(-total / 2f + Box + BoxToText + textBox / 2f, t.anchoredPosition.y);
 
                 x += total + Gap;
             }
